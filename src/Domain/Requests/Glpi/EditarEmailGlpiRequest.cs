@@ -1,0 +1,4 @@
+namespace Domain.Requests.Glpi
+{
+    public record EditarEmailGlpiRequest(int id, string email);
+}

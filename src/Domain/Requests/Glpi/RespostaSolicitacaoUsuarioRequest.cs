@@ -1,0 +1,4 @@
+namespace Domain.Requests.Glpi
+{
+    public record RespostaSolicitacaoUsuarioRequest(int is_active, int is_deleted);
+}
