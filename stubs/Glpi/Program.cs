@@ -1,14 +1,15 @@
-// Stand-in (stub) do servidor GLPI, que não se tem nesta máquina: serve em memória o subconjunto da API REST
-// descrito em shared/glpi.md, carregado de seed.json. Também faz as vezes do serviço de login: POST /token dá o JWT das APIs.
+// Stand-in (stub) do servidor GLPI, que não se tem nesta máquina: serve em memória, a partir de seed.json,
+// o subconjunto da API REST do GLPI que os serviços usam. Também faz as vezes do serviço de login: POST /token dá o JWT das APIs.
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 
-var builder = WebApplication.CreateBuilder(args);
-var app = builder.Build();
+var app = WebApplication.CreateBuilder(args).Build();
 var itens = new Dictionary<string, List<JsonObject>>(StringComparer.OrdinalIgnoreCase);
-foreach (var (tipo, lista) in JsonNode.Parse(File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "seed.json"))).AsObject())
+foreach (var (tipo, lista) in JsonNode.Parse(File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "seed.json")),
+             documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).AsObject())
     itens[tipo] = lista.AsArray().Select(x => x.AsObject()).ToList();
 var sessoes = new Dictionary<string, JsonObject>();
 var trava = new SemaphoreSlim(1);
