@@ -63,13 +63,13 @@ namespace Testes
             return await resposta.Content.ReadFromJsonAsync<JsonElement>();
         }
 
-        // O que o GLPI guarda, lido com a conta de serviço.
-        public async Task<JsonElement> LerGlpi(string caminho)
+        // O que o GLPI guarda, lido ou alterado com a conta de serviço.
+        public async Task<JsonElement> LerGlpi(string caminho, HttpMethod metodo = null, object input = null)
         {
             var sessao = new HttpRequestMessage(HttpMethod.Get, Glpi + "apirest.php/initSession");
             sessao.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("glpi-api:senha-servico")));
             var token = (await (await _http.SendAsync(sessao)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("session_token").GetString();
-            var requisicao = new HttpRequestMessage(HttpMethod.Get, Glpi + "apirest.php/" + caminho);
+            var requisicao = new HttpRequestMessage(metodo ?? HttpMethod.Get, Glpi + "apirest.php/" + caminho) { Content = input == null ? null : JsonContent.Create(new { input }) };
             requisicao.Headers.Add("Session-Token", token);
             return await (await _http.SendAsync(requisicao)).Content.ReadFromJsonAsync<JsonElement>();
         }

@@ -73,5 +73,16 @@ namespace Testes
             Assert.Equal(6, (await _servidores.LerGlpi($"Ticket/{aprovado.chamadoId}")).GetProperty("status").GetInt32());
             Assert.Equal(6, (await _servidores.LerGlpi($"Ticket/{recusado.chamadoId}")).GetProperty("status").GetInt32());
         }
+
+        [Fact]
+        public async Task Resposta_RecusaUsuarioSemSolicitacaoEAtivaMesmoSemChamado()
+        {
+            Assert.Equal(HttpStatusCode.NotFound, await _servidores.Status(HttpMethod.Put, IxdaTor + "Solicitacao/6/Resposta/true", "agility.adm"));
+
+            var (logon, usuarioId, chamadoId) = await Solicitar();
+            await _servidores.LerGlpi($"Ticket/{chamadoId}", HttpMethod.Put, new { name = "Cadastro renomeado no GLPI" });
+            await _servidores.Ler(HttpMethod.Put, IxdaTor + $"Solicitacao/{usuarioId}/Resposta/true", "agility.adm");
+            Assert.NotNull(await _servidores.Token(logon, "s3nha"));
+        }
     }
 }

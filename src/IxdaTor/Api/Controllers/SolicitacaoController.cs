@@ -237,7 +237,7 @@ namespace IxdaTor.Api.Controllers
                     return NotFound(new { message = $"Usuário com id '{userId}' não foi encontrado" });
                 }
 
-                if (!usuario.Descricao.Contains("Solicitação"))
+                if (usuario.Descricao?.Contains("Solicitação") != true)
                 {
                     return NotFound(new { message = $"Usuário com id '{userId}' não possui uma solicitação de cadastro" });
                 }
@@ -273,10 +273,11 @@ namespace IxdaTor.Api.Controllers
                     return NotFound(new { message = $"Usuário com id '{userId}' não foi encontrado" });
                 }
 
-                var mudarStatusChamadoRequest = new AlterarStatusChamadoGlpiRequest(chamadoRetorno.Id, 6);
-
-                
-                await _chamadoGlpiService.AlterarStatusChamado(mudarStatusChamadoRequest, tokenGlpi);
+                if (chamadoRetorno != null)
+                {
+                    var mudarStatusChamadoRequest = new AlterarStatusChamadoGlpiRequest(chamadoRetorno.Id, 6);
+                    await _chamadoGlpiService.AlterarStatusChamado(mudarStatusChamadoRequest, tokenGlpi);
+                }
 
                 return Ok(new 
                 {
