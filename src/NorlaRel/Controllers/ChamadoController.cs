@@ -129,7 +129,7 @@ namespace NorlaRel.Controllers
 
                 var alterarSttausChamadoGlpiRequest = new AlterarStatusChamadoGlpiRequest(
                     reabrirChamadoViewModel.ChamadoId.Value,
-                    presenteDefinicao: 3 
+                    status: 3 
                 );
 
                 await _chamadoGlpiService.AlterarStatusChamado(alterarSttausChamadoGlpiRequest, tokenGlpi);

@@ -1,6 +1,4 @@
-using Newtonsoft.Json;
-
 namespace Domain.Requests.Glpi
 {
-    public record AlterarStatusChamadoGlpiRequest(int id, [property: JsonProperty("status")] int presenteDefinicao);
+    public record AlterarStatusChamadoGlpiRequest(int id, int status);
 }
