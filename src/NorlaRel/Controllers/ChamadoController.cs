@@ -42,7 +42,7 @@ namespace NorlaRel.Controllers
                 try
                 {
                     var usuarioService = new GenericCrudGlpiService<UsuarioGlpiResponse>();
-                    var usuario = await usuarioService.BuscarPorId(chamadoViewModel.UsuarioRequerenteId.Value, "user");
+                    await usuarioService.BuscarPorId(chamadoViewModel.UsuarioRequerenteId.Value, "user");
                 }
                 catch (Exception)
                 {

@@ -165,8 +165,7 @@ namespace NorlaRel.Controllers
                 if (tokenGlpi == null) return Unauthorized();
 
                 string entidade = User.FindFirst("entidade")?.Value;
-                var listaUsuariosGlpi = new System.Collections.Generic.List<UsuarioGlpiResponse>();
-                listaUsuariosGlpi = await _usuarioGlpiService.ListarUsuarios(entidade, tokenGlpi);
+                var listaUsuariosGlpi = await _usuarioGlpiService.ListarUsuarios(entidade, tokenGlpi);
 
                 var retorno = _usuarioGlpiService.GerarListaRetornoUsarios(listaUsuariosGlpi);
 
@@ -258,7 +257,7 @@ namespace NorlaRel.Controllers
                 }
 
                 var titulosGenericos = new GenericCrudGlpiService<TituloUsuarioGlpiResponse>();
-                var titulos = await perfisGenericos.Listar("usertitle");
+                var titulos = await titulosGenericos.Listar("usertitle");
 
                 var retorno = new
                 {
